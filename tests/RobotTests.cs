@@ -98,9 +98,9 @@ public class RobotTests
         var pairs = new[] { "a", "d", "w", "s", "q", "e", "y", "c" };
         for (int i = 0; i < 8; i++)
         {
-            Assert.Equal(i % 2 == 0 ? -80 : 80, Act(pairs[i])[i / 2]);
+            Assert.Equal(i % 2 == 0 ? -1 : 1, Act(pairs[i])[i / 2]);
         }
-        Assert.Equal(new[] { -80f, 80, 80, 80, -80 }, new[] { Act(), Act("x"), Act("x"), Act(), Act("x") }.Select(actions => actions[4]));
+        Assert.Equal(new[] { -1f, 1, 1, 1, -1 }, new[] { Act(), Act("x"), Act("x"), Act(), Act("x") }.Select(actions => actions[4]));
     }
 
     [Fact]

@@ -242,39 +242,39 @@ public class RobotScript : Agent
         base.Heuristic(actionsOut);
         if (Input.GetKey("a"))
         {
-            actionsOut[0] = -torque;
+            actionsOut[0] = -1f;
         }
         if (Input.GetKey("d"))
         {
-            actionsOut[0] = torque;
+            actionsOut[0] = 1f;
         }
 
         if (Input.GetKey("w"))
         {
-            actionsOut[1] = -torque;
+            actionsOut[1] = -1f;
         }
         if (Input.GetKey("s"))
         {
-            actionsOut[1] = torque;
+            actionsOut[1] = 1f;
         }
 
         if (Input.GetKey("q"))
         {
-            actionsOut[2] = -torque;
+            actionsOut[2] = -1f;
         }
         if (Input.GetKey("e"))
         {
-            actionsOut[2] = torque;
+            actionsOut[2] = 1f;
         }
 
         if (Input.GetKey("y"))
         {
-            actionsOut[3] = -torque;
+            actionsOut[3] = -1f;
         }
 
         if (Input.GetKey("c"))
         {
-            actionsOut[3] = torque;
+            actionsOut[3] = 1f;
         }
 
         if (Input.GetKeyDown("x"))
@@ -284,12 +284,12 @@ public class RobotScript : Agent
     
         if (grip)
         {
-            actionsOut[4] = torque;
-            actionsOut[5] = torque;
+            actionsOut[4] = 1f;
+            actionsOut[5] = 1f;
         } else
         {
-            actionsOut[4] = -torque;
-            actionsOut[5] = -torque;
+            actionsOut[4] = -1f;
+            actionsOut[5] = -1f;
         }
 
     }
