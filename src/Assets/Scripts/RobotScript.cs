@@ -86,7 +86,7 @@ public class RobotScript : Agent
         base.Initialize();
         if (!trainingMode) MaxStep = 0;
 
-        actionVector = new float[6];
+        actionVector = new float[action_size];
         hinges = new HingeJoint[6];
         jointPositionNormBounds = new NormBounds[] {
             new NormBounds(-180,180),
